@@ -1162,8 +1162,12 @@ namespace SELLALIN
         }
         private async void SetupAsync(List<SetupInfo> queue, TreeView tv)
         {
-            SetupInfo setupInfo = queue[0];
-            queue.Remove(setupInfo);
+            SetupInfo setupInfo;
+            lock (queue)
+            {
+                setupInfo = queue[0];
+                queue.Remove(setupInfo);
+            }
             Random rand = new Random();
             Task.Delay(rand.Next(32, 48) * setupInfo.Order).Wait();
             log("setup async wait " + setupInfo.DisplayName + ", queue " + queue.Count().ToString());
