@@ -1156,7 +1156,7 @@ namespace SELLALIN
             }
             catch (Exception exc)
             {
-                _tcs?.SetCanceled();
+                _tcs?.TrySetCanceled();
                 log("[error]: SetupAsync " + exc.Message);
             }
         }
