@@ -1287,6 +1287,7 @@ namespace SELLALIN
                         if (loop_counter < 1)
                         {
                             countInstalledFail++;
+                            preparedToInstall.Clear();
                         }
                         if (requiredToInstall.Count() == (countInstalledSucc + countInstalledFail))
                         {

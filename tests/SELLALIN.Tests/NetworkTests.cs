@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -42,6 +43,38 @@ namespace SELLALIN.Tests
                         .Select(k => k.GetValue("DisplayName") + " " + k.GetValue("DisplayVersion")).OrderBy(s => s.Length));
                 }
                 Assert.Equal(installed.Select(s => s + " (актуально)").Append(""), Form1.ReportDiag.Software);
+            }
+        }
+
+        [Fact]
+        public void A_failed_installation_leaves_the_next_program_to_install()
+        {
+            // A folder of the zip's name: the download of Citrix Workspace cannot be written.
+            string blocked = Path.Combine(Path.GetTempPath(), "citrix-workspace-aw7.zip");
+            Directory.CreateDirectory(blocked);
+            try
+            {
+                using (var wizard = Wizard.Start())
+                {
+                    var next = wizard.Control<Button>("button1");
+                    var tree = wizard.Control<TreeView>("treeViewDiag");
+                    wizard.Invoke(() => next.PerformClick());
+                    wizard.WaitUntil(() => next.Enabled && next.Text == "Установить");
+                    wizard.Invoke(() => next.PerformClick());
+                    wizard.WaitUntil(() => next.Enabled && next.Text == "Сохранить отчет");
+
+                    wizard.Invoke(() =>
+                    {
+                        Assert.Equal("Установлены не все необходимые приложения для удаленной работы", tree.Nodes[2].Text);
+                        Assert.Equal(new[] { "Citrix Workspace 1912 версия 19.12.3000.6 (ошибка установки)",
+                                             "Citrix HDX RealTime Media Engine 2.9.700 2.9.700.3000.BYOD (актуально)" },
+                                     tree.Nodes[2].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                    });
+                }
+            }
+            finally
+            {
+                Directory.Delete(blocked);
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 // The wizard keeps its state in Form1's static fields: one test at a time.
@@ -39,10 +41,20 @@ namespace SELLALIN.Tests
             return context;
         });
 
+        // The programs as a new process has them: "Далее >>" drops those of the modes left unchecked.
+        private static readonly List<SetupInfo> Requirements = new List<SetupInfo>(Form1.Requirements);
+
         public static Wizard Start()
         {
-            // A new wizard process begins at the first stage.
+            // A new wizard process begins at the first stage, with nothing queued, and here nothing installed.
             Form1.Stage = 0;
+            Form1.Requirements.Clear();
+            Form1.Requirements.AddRange(Requirements);
+            Form1.requiredToInstall.Clear();
+            Form1.queueToInstall.Clear();
+            Form1.countInstalledSucc = Form1.countInstalledFail = 0;
+            Form1.forceReinstallRequired = false;
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", false);
             Form1 form = null;
             UiThread.Value.Send(_ =>
             {
