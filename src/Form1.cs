@@ -964,6 +964,7 @@ namespace SELLALIN
             System.Net.WebClient wc = new System.Net.WebClient();
             wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
             wc.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadMeasurementCompleted);
+            _tcs = new TaskCompletionSource<bool>();
             wc.DownloadFileAsync(new System.Uri(setupInfo.Url), downloadedSource);
             return wc;
         }
@@ -975,6 +976,7 @@ namespace SELLALIN
             System.Net.WebClient wc = new System.Net.WebClient();
             wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
             wc.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadCompleted);
+            _tcs = new TaskCompletionSource<bool>();
             wc.DownloadFileAsync(new System.Uri(setupInfo.Url), downloadedSource);
             return wc;
         }
@@ -1356,7 +1358,6 @@ namespace SELLALIN
 
         private async System.Threading.Tasks.Task startDownload(System.Net.WebClient client)
         {
-            _tcs = new TaskCompletionSource<bool>();
             await _tcs.Task;
         }
         private void label2_Click(object sender, EventArgs e)
