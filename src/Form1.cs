@@ -31,7 +31,7 @@ namespace SELLALIN
                                       minSpeedDown = 10.0;
 
         public static readonly uint minCPUCores = 4;
-        public static readonly ulong minRAMSize = Convert.ToUInt64((long)4 << 30),
+        public static readonly ulong minRAMSize = Convert.ToUInt64((long)4 * 1000000000),
                                      minOSBuild = Convert.ToUInt64(10 << 10);
 
         public static readonly string hostReference = "remote.obmeno.ru";
@@ -1173,11 +1173,14 @@ namespace SELLALIN
             Random rand = new Random();
             Task.Delay(rand.Next(32, 48) * setupInfo.Order).Wait();
             log("setup async wait " + setupInfo.DisplayName + ", queue " + queue.Count().ToString());
-            while (preparedToInstall.Count() > 0)
+            lock (preparedToInstall)
             {
-                Task.Delay(rand.Next(32, 48) * setupInfo.Order).Wait();
+                while (preparedToInstall.Count() > 0)
+                {
+                    System.Threading.Monitor.Wait(preparedToInstall, rand.Next(32, 48) * setupInfo.Order);
+                }
+                preparedToInstall.Add(setupInfo);
             }
-            preparedToInstall.Add(setupInfo);
             log("setup async run " + setupInfo.DisplayName);
             Installing = setupInfo.DisplayName;
             string downloadedSource = Path.Combine(Path.GetTempPath(), setupInfo.SourceName);
@@ -1190,7 +1193,7 @@ namespace SELLALIN
                 {
                     throw new Exception("Загрузка " + setupInfo.DisplayName + " не выполнена");
                 }
-                if (!fiSetup.Exists || unpackedSetup.Length < 1) {
+                if (!fiSetup.Exists || fiSetup.Length < 1) {
                     System.IO.Compression.ZipFile.ExtractToDirectory(
                         fiSourceForInstall.FullName,
                         Path.GetTempPath()
@@ -1226,6 +1229,7 @@ namespace SELLALIN
                     {
                         proc.WaitForExit();
                     }
+                    proc.Dispose();
                     log("install " + setupInfo.DisplayName + " done");
                     foreach (String filename in setupInfo.Files)
                     {
@@ -1247,20 +1251,23 @@ namespace SELLALIN
             }
             finally
             {
+                var loop_counter = 64;
+                do
+                {
+                    Task.Delay(rand.Next(128, 512)).Wait();
+                } while (!checkSoftwareStatus(setupInfo) && --loop_counter >= 1);
                 if (InvokeRequired)
                 {
                     Invoke(new Action(() =>
                     {
                         log($"setup handle with invoke - {setupInfo.DisplayName} required to install {requiredToInstall.Count().ToString()}, installed {countInstalledSucc.ToString()}");
-                        var loop_counter = 64;
                         do
                         {
-                            Task.Delay(rand.Next(128, 512)).Wait();
                             if (checkSoftwareStatus(setupInfo))
                             {
                                 countInstalledSucc++;
                                 log($"setup done with invoke - {setupInfo.DisplayName} required to install {requiredToInstall.Count().ToString()}, installed {countInstalledSucc.ToString()}");
-                                preparedToInstall.Clear();
+                                lock (preparedToInstall) preparedToInstall.Clear();
                                 int total = requiredToInstall.Count();
                                 double progress = total == 0 ? 100 : (double)(100 * countInstalledSucc / total);
                                 progressBar2.Value = (int)progress;
@@ -1289,7 +1296,7 @@ namespace SELLALIN
                         if (loop_counter < 1)
                         {
                             countInstalledFail++;
-                            preparedToInstall.Clear();
+                            lock (preparedToInstall) preparedToInstall.Clear();
                         }
                         if (requiredToInstall.Count() == (countInstalledSucc + countInstalledFail))
                         {

@@ -41,7 +41,7 @@ namespace SELLALIN
         {
             BitmapDecoder decoder = null;
 
-            using (Stream stream = File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (Stream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 decoder = new JpegBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             }

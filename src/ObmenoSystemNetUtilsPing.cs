@@ -57,6 +57,8 @@ namespace SELLALIN
           Console.WriteLine("pingSender: " + e.Message);
         }
       }
+      waiter.Dispose();
+      sender.Dispose();
       // Copies the result the callback built when idx reached count. If not every send completed,
       // this is the previous series' result or all defaults.
       PingSeriesReply pingSeriesReplyInternal = new PingSeriesReply(pingSeriesReply);
@@ -76,15 +78,6 @@ namespace SELLALIN
       if (e.Cancelled)
       {
         Console.WriteLine("Ping canceled.");
-
-        // Let the main thread resume. 
-        // UserToken is the AutoResetEvent object that the main thread is waiting for.
-        ((AutoResetEvent)e.UserState).Set();
-      }
-      if (e.Error != null)
-      {
-        // Let the main thread resume. 
-        ((AutoResetEvent)e.UserState).Set();
       }
       PingReply reply = e.Reply;
 
@@ -125,7 +118,8 @@ namespace SELLALIN
         dateTime = default(DateTime);
       }
 
-      // Let the main thread resume. 
+      // Let the main thread resume, once for every completion, cancelled and failed ones too.
+      // UserToken is the AutoResetEvent object that the main thread is waiting for.
       ((AutoResetEvent)e.UserState).Set();
     }
 

@@ -92,7 +92,8 @@ namespace SELLALIN
             {
                 software += s + " | ";
             }
-            software = software.Remove(software.Length - 3);
+            if (software.Length > 0)
+                software = software.Remove(software.Length - 3);
 
             header = string.Join("\t",
                 new string[]
@@ -116,7 +117,7 @@ namespace SELLALIN
                     (_jitter).ToString(@"F2") ?? "",
                     string.Format("{0}", _packetLost),
 
-                    (_speedDownload * 8.38861).ToString(@"F2") ?? "",
+                    _speedDownload.ToString(@"F2") ?? "",
                     _ipaddress ?? "",
                     _hostname ?? "",
                     _username ?? "",

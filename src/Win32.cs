@@ -102,7 +102,8 @@ namespace SELLALIN
             WAVEOUTCAPS woc = new WAVEOUTCAPS();
             for (uint k = 0; k < outputs; k++) //пробегаемся по всем аудиовыходам
             {
-                waveOutGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)); //получаем информацию о каждом устройстве
+                if (waveOutGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)) != 0) //получаем информацию о каждом устройстве
+                    continue;
 
                 devices[k] = woc.szPname; // добавляем имя устройства
                 log(writer, "sound device connected output: " + woc.szPname);
@@ -122,7 +123,8 @@ namespace SELLALIN
             WAVEINCAPS woc = new WAVEINCAPS();
             for (uint k = 0; k < inputs; k++) //пробегаемся по всем аудиовходам
             {
-                waveInGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)); //получаем информацию о каждом устройстве
+                if (waveInGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)) != 0) //получаем информацию о каждом устройстве
+                    continue;
 
                 devices[k] = woc.szPname; // добавляем имя устройства
                 log(writer, "sound device connected output: " + woc.szPname);
@@ -136,12 +138,12 @@ namespace SELLALIN
             int Pos1 = link.IndexOf("("); // позиция открывающей скобочки в строке
             if (Pos1 < 0)
                 return "";                // нет открывающей скобочки - вернуть пустую строку
-            int Pos2 = link.IndexOf(")"); // позиция закрывающей скобочки в строке
+            int Pos2 = link.IndexOf(")", Pos1); // позиция закрывающей скобочки после открывающей
             if (Pos2 < 0)
                 Pos2 = link.Length;  // нет закрывающей - вернем до конца строки включительно
             int CountSymbols = Pos2 - Pos1 - 1; // количество символов в подстроке, которую выделим
             string subStr = link.Substring(Pos1 + 1, CountSymbols); // используем метод объекта strHost для извлечения части строки
-            if (device.Contains(subStr)) return link.Substring(0, Pos1 - 1); // метод вернет подстроку, 
+            if (device.Contains(subStr)) return link.Substring(0, Math.Max(Pos1 - 1, 0)); // метод вернет подстроку, 
                                                                              // начиная с позиции 0, исключая разделитель и всё описание (Pos2)
 
             return "";
@@ -156,7 +158,8 @@ namespace SELLALIN
 
             for (uint k = 0; k < outputs; k++) //пробегаемся по всем аудиовыходам
             {
-                waveOutGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)); //получаем информацию о каждом устройстве
+                if (waveOutGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)) != 0) //получаем информацию о каждом устройстве
+                    continue;
 
                 log(writer, "audio connected output: " + woc.szPname);
 
@@ -180,7 +183,8 @@ namespace SELLALIN
 
             for (uint k = 0; k < inputs; k++) //пробегаемся по всем аудиовходам
             {
-                waveInGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)); //получаем информацию о каждом устройстве
+                if (waveInGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)) != 0) //получаем информацию о каждом устройстве
+                    continue;
 
                 log(writer, "audio connected input: " + woc.szPname);
 

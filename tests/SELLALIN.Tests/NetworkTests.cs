@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -61,7 +62,16 @@ namespace SELLALIN.Tests
                     wizard.Invoke(() => next.PerformClick());
                     wizard.WaitUntil(() => next.Enabled && next.Text == "Установить");
                     wizard.Invoke(() => next.PerformClick());
-                    wizard.WaitUntil(() => next.Enabled && next.Text == "Сохранить отчет");
+                    // The wizard waits for the failed program off the UI thread: the window keeps answering.
+                    DateTime answered = DateTime.Now;
+                    TimeSpan longest = TimeSpan.Zero;
+                    wizard.WaitUntil(() =>
+                    {
+                        longest = DateTime.Now - answered > longest ? DateTime.Now - answered : longest;
+                        answered = DateTime.Now;
+                        return next.Enabled && next.Text == "Сохранить отчет";
+                    });
+                    Assert.InRange(longest.TotalSeconds, 0, 5);
 
                     wizard.Invoke(() =>
                     {

@@ -42,7 +42,7 @@ namespace SELLALIN.Tests
             Assert.Equal("8", row[1]);
             Assert.Equal("Windows 10 Pro [10.0.19045]", row[2]);
             Assert.Equal(12.5.ToString("F2"), row[4]);
-            Assert.Equal(83.8861.ToString("F2"), row[9]);
+            Assert.Equal(10.0.ToString("F2"), row[9]);
             Assert.Equal("127.0.0.1", row[10]);
             Assert.Equal("pc-01", row[11]);
             Assert.Equal("CitrixWorkspace | CiscoAnyConnect", row[14]);
