@@ -453,7 +453,7 @@ namespace SELLALIN
                 else
                 {
                     label1.BringToFront();
-                    SummaryDiag.Insert(2, StateMessage[14]);
+                    SummaryDiag.Insert(2, StateMessage[(int)enumMessages.InstallationRequired]);
                     label1.Visible = true;
                     label1.Text = SummaryDiag[2];
                     button1.Enabled = true;
@@ -537,7 +537,7 @@ namespace SELLALIN
         }
         public async Task checkSystemSettings(TreeView tv)
         {
-            IDictionary<int, string> incompatibles = new Dictionary<int, string>();
+            IDictionary<enumMessages, string> incompatibles = new Dictionary<enumMessages, string>();
             UInt64 Build = 0;
             if (InvokeRequired)
             {
@@ -590,7 +590,7 @@ namespace SELLALIN
             }
             if (coreCount < minCPUCores)
             {
-                incompatibles[1] = coreCount.ToString();
+                incompatibles[enumMessages.IncompatibleCPU] = coreCount.ToString();
             }
             ulong ram = new ComputerInfo().TotalPhysicalMemory;
             ReportDiag.RAM = ram;
@@ -607,7 +607,7 @@ namespace SELLALIN
             }
             if (ram < minRAMSize)
             {
-                incompatibles[2] = Math.Truncate((decimal)ram / 1000000000).ToString();
+                incompatibles[enumMessages.IncompatibleRAM] = Math.Truncate((decimal)ram / 1000000000).ToString();
             }
             int OsStatus = Build < minOSBuild ? 2 : 1;
             ReportDiag.OS = String.Format("{0} [{1}]", cuttedName, version);
@@ -624,7 +624,7 @@ namespace SELLALIN
             }
             if (Build < minOSBuild)
             {
-                incompatibles[4] = ReportDiag.OS;
+                incompatibles[enumMessages.IncompatibleOS] = ReportDiag.OS;
             }
             String s = "SELECT * FROM Win32_PnPEntity WHERE Service='usbaudio'";
             List<String> devices = new List<String>();
@@ -651,17 +651,17 @@ namespace SELLALIN
             {
                 if (inputAudio == "-" && outputAudio == "-")
                 {
-                    incompatibles[15] = "микрофон и наушники не обнаружены";
+                    incompatibles[enumMessages.IncompatibleUsbAudio] = "микрофон и наушники не обнаружены";
                 }
                 else
                 if (inputAudio == "-" && outputAudio != "-")
                 {
-                    incompatibles[15] = "микрофон не обнаружен";
+                    incompatibles[enumMessages.IncompatibleUsbAudio] = "микрофон не обнаружен";
                 }
                 else
                 if (inputAudio != "-" && outputAudio == "-")
                 {
-                    incompatibles[15] = "наушники не обнаружены";
+                    incompatibles[enumMessages.IncompatibleUsbAudio] = "наушники не обнаружены";
                 }
             }
             int StatusSystem = incompatibles.Count > 0 ? 2 : 1;
@@ -675,17 +675,17 @@ namespace SELLALIN
                     int swindex = 0;
                     if (incompatibles.Count == 0)
                     {
-                        SummaryDiag.Insert(0, StateMessage[8]);
+                        SummaryDiag.Insert(0, StateMessage[(int)enumMessages.CompatibleSystem]);
                     }
                     else
                     {
                         String findex = String.Format("{0}{1}{2}{3}",
-                                                incompatibles.ContainsKey(1) ? String.Format("\n   - максимальное доступное количество ядер CPU - {0} (< {1})", incompatibles[1], minCPUCores) : "",
-                                                incompatibles.ContainsKey(2) ? "\n   - oбъем оперативной памяти, ГБ - " + incompatibles[2] + " (< " + Math.Truncate((decimal)minRAMSize / 1000000000).ToString() + ")" : "",
-                                                incompatibles.ContainsKey(4) ? String.Format("\n   - ОС {0} (< Windows 10 [10.0.{1}])", incompatibles[4], minOSBuild) : "",
-                                                incompatibles.ContainsKey(15) ? "\n   - Звук - " + incompatibles[15] : "");
-                        swindex = ((incompatibles.ContainsKey(1) ? 1 : 0) + (incompatibles.ContainsKey(2) ? 2 : 0) + (incompatibles.ContainsKey(4) ? 4 : 0));
-                        String swindexExt = incompatibles.ContainsKey(15) ? StateMessage[15] : "";
+                                                incompatibles.ContainsKey(enumMessages.IncompatibleCPU) ? String.Format("\n   - максимальное доступное количество ядер CPU - {0} (< {1})", incompatibles[enumMessages.IncompatibleCPU], minCPUCores) : "",
+                                                incompatibles.ContainsKey(enumMessages.IncompatibleRAM) ? "\n   - oбъем оперативной памяти, ГБ - " + incompatibles[enumMessages.IncompatibleRAM] + " (< " + Math.Truncate((decimal)minRAMSize / 1000000000).ToString() + ")" : "",
+                                                incompatibles.ContainsKey(enumMessages.IncompatibleOS) ? String.Format("\n   - ОС {0} (< Windows 10 [10.0.{1}])", incompatibles[enumMessages.IncompatibleOS], minOSBuild) : "",
+                                                incompatibles.ContainsKey(enumMessages.IncompatibleUsbAudio) ? "\n   - Звук - " + incompatibles[enumMessages.IncompatibleUsbAudio] : "");
+                        swindex = ((incompatibles.ContainsKey(enumMessages.IncompatibleCPU) ? (int)enumMessages.IncompatibleCPU : 0) + (incompatibles.ContainsKey(enumMessages.IncompatibleRAM) ? (int)enumMessages.IncompatibleRAM : 0) + (incompatibles.ContainsKey(enumMessages.IncompatibleOS) ? (int)enumMessages.IncompatibleOS : 0));
+                        String swindexExt = incompatibles.ContainsKey(enumMessages.IncompatibleUsbAudio) ? StateMessage[(int)enumMessages.IncompatibleUsbAudio] : "";
                         if (swindex == 0) swindex = 16;
                         if (swindex == 16) swindexExt = "";
                         String findex2 = String.Format(StateMessage[swindex], swindexExt, findex);
@@ -739,7 +739,7 @@ namespace SELLALIN
                         TreeNode node1 = new TreeNode() { Text = "не определяется IP-адрес узла диагностики", ImageIndex = 2, SelectedImageIndex = 2 };
                         tv.Nodes[1].Nodes.Add(node1);
                         tv.Nodes[1].Expand();
-                        SummaryDiag.Insert(1, StateMessage[9]);
+                        SummaryDiag.Insert(1, StateMessage[(int)enumMessages.NetworkDnsError]);
                     }));
                 }
                 await Task.Delay(1234);
@@ -827,11 +827,11 @@ namespace SELLALIN
                                                         reply.Jitter > maxJitter ? String.Format("\n   - джиттер, ms - {0} (> {1})", reply.Jitter.ToString("F2"), maxJitter) : "",
                                                         lost > maxLost ? String.Format("\n   - потеряно пакетов, % - {0} (> {1})", lost.ToString("F0"), maxLost) : "",
                                                         specDown < minSpeedDown ? String.Format("\n   - скорость загрузки, Мбит\\с - {0} (< {1})", specDown.ToString("F2"), minSpeedDown) : "");
-                            SummaryDiag.Insert(1, String.Format(StateMessage[10], x));
+                            SummaryDiag.Insert(1, String.Format(StateMessage[(int)enumMessages.WrongNetwork], x));
                         }
                         else
                         {
-                            SummaryDiag.Insert(1, StateMessage[11]);
+                            SummaryDiag.Insert(1, StateMessage[(int)enumMessages.CompatibleNetwork]);
                         }
                         label2.Visible = false;
                         label3.Visible = false;
@@ -1104,7 +1104,7 @@ namespace SELLALIN
                             totalwgth += tv.Nodes[i].ImageIndex;
                         }
                         label5.Visible = true;
-                        label5.Text = (totalwgth > 3 ? String.Format(StateMessage[13]) : String.Format(StateMessage[12]));
+                        label5.Text = (totalwgth > 3 ? String.Format(StateMessage[(int)enumMessages.DoneWithErrors]) : String.Format(StateMessage[(int)enumMessages.DoneSuccessfully]));
                         tv.Nodes[2].Text = "Приложения для удаленной работы имеют актуальные версии";
                         SummaryDiag.Insert(2, "Приложения для удаленной работы имеют актуальные версии");
                         if (totalwgth < 4)
@@ -1341,7 +1341,7 @@ namespace SELLALIN
                                             totalwgth += tv.Nodes[i].ImageIndex;
                                         }
                                         label5.Visible = true;
-                                        label5.Text = (totalwgth > 3 ? String.Format(StateMessage[13]) : String.Format(StateMessage[12]));
+                                        label5.Text = (totalwgth > 3 ? String.Format(StateMessage[(int)enumMessages.DoneWithErrors]) : String.Format(StateMessage[(int)enumMessages.DoneSuccessfully]));
                                         progressBar1.Visible = false;
                                         progressBar2.Visible = false;
                                         log($"status weight {totalwgth}");
