@@ -222,13 +222,12 @@ namespace SELLALIN
         public bool setRemoteWorkConfig(CheckedListBox clb, Report rpt)
         {
             clb.ClearSelected();
-            string[] loc = new string[] { "", "", "", "" };
+            string[] modes = new string[] { "", "", "", "" };
             for (int i = 0; i < clb.CheckedItems.Count; i++)
             {
-                string png = ((KeyValuePair<string, string>)clb.CheckedItems[i]).Key;
-                loc[i] = png;
+                modes[i] = ((KeyValuePair<string, string>)clb.CheckedItems[i]).Key;
             }
-            rpt.RemoteConnectionModes = Array.FindAll<string>(loc, element => !element.Equals(""));
+            rpt.RemoteConnectionModes = Array.FindAll<string>(modes, element => !element.Equals(""));
             return rpt.RemoteConnectionModes.Length != 0;
         }
         public static Image DrawText(String text,
@@ -394,10 +393,10 @@ namespace SELLALIN
                 treeViewDiag.Visible = true;
                 groupBox1.Visible = false;
                 int winVer = 0;
-                var cuttedNameSource = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
+                var cuttedVersion = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
                      .OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version"))
                      .First().ToString().Split('.');
-                winVer = int.Parse(cuttedNameSource[0]);
+                winVer = int.Parse(cuttedVersion[0]);
                 if (winVer < 10) {
                     SetupInfo citrixInfo = Requirements.ElementAt(0);
                     citrixInfo.DisplayName = "Citrix Workspace 1912";
@@ -569,7 +568,7 @@ namespace SELLALIN
             {
                 Build = ulong.Parse(cuttedVersion.Length < 3 || cuttedVersion[2] == null ? "0" : cuttedVersion[2]);
             }
-            catch (FormatException feCPU) { Build = 0; }
+            catch (FormatException) { Build = 0; }
             uint coreCount = 0;
             foreach (var item in new System.Management.ManagementObjectSearcher("Select * from Win32_Processor").Get())
             {
@@ -626,9 +625,9 @@ namespace SELLALIN
             {
                 incompatibles[enumMessages.IncompatibleOS] = ReportDiag.OS;
             }
-            String s = "SELECT * FROM Win32_PnPEntity WHERE Service='usbaudio'";
+            String query = "SELECT * FROM Win32_PnPEntity WHERE Service='usbaudio'";
             List<String> devices = new List<String>();
-            foreach (var item in new ManagementObjectSearcher(s).Get())
+            foreach (var item in new ManagementObjectSearcher(query).Get())
             {
                 devices.Add(item["Name"].ToString());
                 log("found USB audio device: " + item["Name"].ToString());
@@ -672,24 +671,24 @@ namespace SELLALIN
                 {
                     label3.Visible = false;
                     progressBar2.Visible = false;
-                    int swindex = 0;
+                    int messageIndex = 0;
                     if (incompatibles.Count == 0)
                     {
                         SummaryDiag.Insert(0, StateMessage[(int)enumMessages.CompatibleSystem]);
                     }
                     else
                     {
-                        String findex = String.Format("{0}{1}{2}{3}",
+                        String details = String.Format("{0}{1}{2}{3}",
                                                 incompatibles.ContainsKey(enumMessages.IncompatibleCPU) ? String.Format("\n   - максимальное доступное количество ядер CPU - {0} (< {1})", incompatibles[enumMessages.IncompatibleCPU], minCPUCores) : "",
                                                 incompatibles.ContainsKey(enumMessages.IncompatibleRAM) ? "\n   - oбъем оперативной памяти, ГБ - " + incompatibles[enumMessages.IncompatibleRAM] + " (< " + Math.Truncate((decimal)minRAMSize / 1000000000).ToString() + ")" : "",
                                                 incompatibles.ContainsKey(enumMessages.IncompatibleOS) ? String.Format("\n   - ОС {0} (< Windows 10 [10.0.{1}])", incompatibles[enumMessages.IncompatibleOS], minOSBuild) : "",
                                                 incompatibles.ContainsKey(enumMessages.IncompatibleUsbAudio) ? "\n   - Звук - " + incompatibles[enumMessages.IncompatibleUsbAudio] : "");
-                        swindex = ((incompatibles.ContainsKey(enumMessages.IncompatibleCPU) ? (int)enumMessages.IncompatibleCPU : 0) + (incompatibles.ContainsKey(enumMessages.IncompatibleRAM) ? (int)enumMessages.IncompatibleRAM : 0) + (incompatibles.ContainsKey(enumMessages.IncompatibleOS) ? (int)enumMessages.IncompatibleOS : 0));
-                        String swindexExt = incompatibles.ContainsKey(enumMessages.IncompatibleUsbAudio) ? StateMessage[(int)enumMessages.IncompatibleUsbAudio] : "";
-                        if (swindex == 0) swindex = 16;
-                        if (swindex == 16) swindexExt = "";
-                        String findex2 = String.Format(StateMessage[swindex], swindexExt, findex);
-                        SummaryDiag.Insert(0, findex2);
+                        messageIndex = ((incompatibles.ContainsKey(enumMessages.IncompatibleCPU) ? (int)enumMessages.IncompatibleCPU : 0) + (incompatibles.ContainsKey(enumMessages.IncompatibleRAM) ? (int)enumMessages.IncompatibleRAM : 0) + (incompatibles.ContainsKey(enumMessages.IncompatibleOS) ? (int)enumMessages.IncompatibleOS : 0));
+                        String messageExtension = incompatibles.ContainsKey(enumMessages.IncompatibleUsbAudio) ? StateMessage[(int)enumMessages.IncompatibleUsbAudio] : "";
+                        if (messageIndex == 0) messageIndex = 16;
+                        if (messageIndex == 16) messageExtension = "";
+                        String summary = String.Format(StateMessage[messageIndex], messageExtension, details);
+                        SummaryDiag.Insert(0, summary);
                     }
                     tv.Nodes[0].ImageIndex = StatusSystem;
                     tv.Nodes[0].SelectedImageIndex = StatusSystem;
@@ -817,17 +816,17 @@ namespace SELLALIN
                         progressBar1.Visible = false;
                         int DownloadSpeedStatus = specDown < minSpeedDown ? 2 : 1;
                         int NetworkStatus = (DownloadSpeedStatus + IcmpStatus) > 2 ? 2 : 1;
-                        String mediaDownloadSpeed = "скорость загрузки - " + specDown.ToString("F2") + "Мбит\\с";
-                        TreeNode node2 = new TreeNode() { Text = mediaDownloadSpeed ?? "", ImageIndex = DownloadSpeedStatus, SelectedImageIndex = DownloadSpeedStatus };
+                        String TextDownloadSpeed = "скорость загрузки - " + specDown.ToString("F2") + "Мбит\\с";
+                        TreeNode node2 = new TreeNode() { Text = TextDownloadSpeed ?? "", ImageIndex = DownloadSpeedStatus, SelectedImageIndex = DownloadSpeedStatus };
                         tv.Nodes[1].Nodes.Add(node2);
                         if (reply.RttAvg > maxRtt || reply.Jitter > maxJitter || lost > maxLost || specDown < minSpeedDown)
                         {
-                            String x = String.Format("{0}{1}{2}{3}",
+                            String details = String.Format("{0}{1}{2}{3}",
                                                         reply.RttAvg > maxRtt ? String.Format("\n   - время приёма-передачи (RTT), ms - {0} (> {1})", reply.RttAvg.ToString("F2"), maxRtt) : "",
                                                         reply.Jitter > maxJitter ? String.Format("\n   - джиттер, ms - {0} (> {1})", reply.Jitter.ToString("F2"), maxJitter) : "",
                                                         lost > maxLost ? String.Format("\n   - потеряно пакетов, % - {0} (> {1})", lost.ToString("F0"), maxLost) : "",
                                                         specDown < minSpeedDown ? String.Format("\n   - скорость загрузки, Мбит\\с - {0} (< {1})", specDown.ToString("F2"), minSpeedDown) : "");
-                            SummaryDiag.Insert(1, String.Format(StateMessage[(int)enumMessages.WrongNetwork], x));
+                            SummaryDiag.Insert(1, String.Format(StateMessage[(int)enumMessages.WrongNetwork], details));
                         }
                         else
                         {
@@ -839,7 +838,7 @@ namespace SELLALIN
                         tv.Nodes[1].ImageIndex = NetworkStatus;
                         tv.Nodes[1].SelectedImageIndex = NetworkStatus;
                         String net = NetworkStatus == 1 ? "Сеть в норме" : "Проблемы с сетью";
-                        tv.Nodes[1].Text = net + ": " + TextICMP + ", " + mediaDownloadSpeed;
+                        tv.Nodes[1].Text = net + ": " + TextICMP + ", " + TextDownloadSpeed;
                     }));
                 }
                 await Task.Delay(999);
@@ -874,7 +873,7 @@ namespace SELLALIN
                                 Version = (String)subkey.GetValue("DisplayVersion"),
                                 InstalledDate = (String)subkey.GetValue("InstallDate"),
                                 Publisher = (String)subkey.GetValue("Publisher"),
-                                UnninstallCommand = (String)subkey.GetValue("UninstallString"),
+                                UninstallCommand = (String)subkey.GetValue("UninstallString"),
                                 ModifyPath = (String)subkey.GetValue("ModifyPath"),
                                 PathRegistry = subkey.Name
                             };

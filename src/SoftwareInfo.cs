@@ -12,7 +12,7 @@ namespace SELLALIN
 
         public string Publisher { get; set; }
 
-        public string UnninstallCommand { get; set; }
+        public string UninstallCommand { get; set; }
 
         public string ModifyPath { get; set; }
         public string PathRegistry { get; set; }

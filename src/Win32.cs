@@ -41,15 +41,15 @@ namespace SELLALIN
         /// <summary>
         /// Функция для получения имени аудиовхода
         /// </summary>
-        /// <param name="hwo">Номер аудиовхода</param>
-        /// <param name="pwoc">Ссылка для инициализации структуры входов</param>
-        /// <param name="cbwoc">Размер структуры входов</param>
+        /// <param name="hwi">Номер аудиовхода</param>
+        /// <param name="pwic">Ссылка для инициализации структуры входов</param>
+        /// <param name="cbwic">Размер структуры входов</param>
         /// <returns>Если функция выполняется успешно, возвращается 0, в противном случае код ошибки</returns>
         [DllImport("winmm.dll", SetLastError = true)]
         public static extern uint waveInGetDevCaps(
-           uint hwo,
-           ref WAVEINCAPS pwoc,
-           uint cbwoc);
+           uint hwi,
+           ref WAVEINCAPS pwic,
+           uint cbwic);
 
         /// <summary>
         /// Структура, хранящая идентификатор, имя и характеристики аудиовходов
@@ -120,14 +120,14 @@ namespace SELLALIN
             string[] devices = new string[inputs];
 
 
-            WAVEINCAPS woc = new WAVEINCAPS();
+            WAVEINCAPS wic = new WAVEINCAPS();
             for (uint k = 0; k < inputs; k++) //пробегаемся по всем аудиовходам
             {
-                if (waveInGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)) != 0) //получаем информацию о каждом устройстве
+                if (waveInGetDevCaps(k, ref wic, (uint)Marshal.SizeOf(wic)) != 0) //получаем информацию о каждом устройстве
                     continue;
 
-                devices[k] = woc.szPname; // добавляем имя устройства
-                log(writer, "sound device connected output: " + woc.szPname);
+                devices[k] = wic.szPname; // добавляем имя устройства
+                log(writer, "sound device connected output: " + wic.szPname);
             }
 
             return devices; //возвращаем массив найденных устройств    
@@ -142,7 +142,7 @@ namespace SELLALIN
             if (Pos2 < 0)
                 Pos2 = link.Length;  // нет закрывающей - вернем до конца строки включительно
             int CountSymbols = Pos2 - Pos1 - 1; // количество символов в подстроке, которую выделим
-            string subStr = link.Substring(Pos1 + 1, CountSymbols); // используем метод объекта strHost для извлечения части строки
+            string subStr = link.Substring(Pos1 + 1, CountSymbols); // используем метод объекта link для извлечения части строки
             if (device.Contains(subStr)) return link.Substring(0, Math.Max(Pos1 - 1, 0)); // метод вернет подстроку, 
                                                                              // начиная с позиции 0, исключая разделитель и всё описание (Pos2)
 
@@ -179,16 +179,16 @@ namespace SELLALIN
             uint inputs;
 
             inputs = waveInGetNumDevs(); //получаем количество аудиовходов
-            WAVEINCAPS woc = new WAVEINCAPS();
+            WAVEINCAPS wic = new WAVEINCAPS();
 
             for (uint k = 0; k < inputs; k++) //пробегаемся по всем аудиовходам
             {
-                if (waveInGetDevCaps(k, ref woc, (uint)Marshal.SizeOf(woc)) != 0) //получаем информацию о каждом устройстве
+                if (waveInGetDevCaps(k, ref wic, (uint)Marshal.SizeOf(wic)) != 0) //получаем информацию о каждом устройстве
                     continue;
 
-                log(writer, "audio connected input: " + woc.szPname);
+                log(writer, "audio connected input: " + wic.szPname);
 
-                var keyPhrase = GetLink(deviceName, woc.szPname);
+                var keyPhrase = GetLink(deviceName, wic.szPname);
 
                 if (keyPhrase != "")
                 {
