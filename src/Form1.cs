@@ -31,8 +31,8 @@ namespace SELLALIN
                                       minSpeedDown = 10.0;
 
         public static readonly uint minCPUCores = 4;
-        public static readonly ulong minRAMSize = Convert.ToUInt64((long)4 * 1000000000),
-                                     minOSBuild = Convert.ToUInt64(10 << 10);
+        public static readonly ulong minRAMSize = 4UL * 1000000000,
+                                     minOSBuild = 10UL << 10;
 
         public static readonly string hostReference = "remote.obmeno.ru";
 
@@ -41,7 +41,7 @@ namespace SELLALIN
         {
             "Cистемные требования удовлетворительны",
             $" - недостаточно мощный процессор, требуется не менее {minCPUCores.ToString()} ядер",
-            $" - недостаточно оперативной памяти, требуется {Math.Truncate((decimal)minRAMSize / (decimal)(1000000000)).ToString()}ГБ и более",
+            $" - недостаточно оперативной памяти, требуется {Math.Truncate((decimal)minRAMSize / 1000000000).ToString()}ГБ и более",
             "",
             $" - устаревшая версия операционной системы, требуется не ниже Windows 10"
         };
@@ -348,7 +348,7 @@ namespace SELLALIN
                     progressBar2.Visible = true;
                     label3.Visible = true;
                     int total = requiredToInstall.Count();
-                    double progress = total == 0 ? 100 : (double)(100 * countInstalledSucc / total);
+                    double progress = total == 0 ? 100 : 100 * countInstalledSucc / total;
                     progressBar2.Value = (int)progress;
                     label3.Text = "Установка " + Installing + " ... " + Math.Truncate(progress).ToString() + "%";
                 }));
@@ -550,17 +550,13 @@ namespace SELLALIN
                     progressBar2.Visible = true;
                 }));
             }
-            var cuttedNameSource = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
+            string cuttedName = (String)new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
                 .OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption"))
                 .First();
 
-            string cuttedName = (String)cuttedNameSource;
-
-            var versionSource = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
+            string version = (String)new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
                 .OfType<ManagementObject>().Select(x => x.GetPropertyValue("Version"))
                 .First();
-
-            string version = (String)versionSource;
 
             bool is64bit = Environment.Is64BitOperatingSystem;
             string[] cuttedVersion = version.Split('.');
@@ -733,8 +729,7 @@ namespace SELLALIN
                         progressBar2.Visible = false;
                         tv.Nodes[1].ImageIndex = 2;
                         tv.Nodes[1].SelectedImageIndex = 2;
-                        String net = "Проблемы с сетью - не определяется IP-адрес узла диагностики";
-                        tv.Nodes[1].Text = net != null ? net : "";
+                        tv.Nodes[1].Text = "Проблемы с сетью - не определяется IP-адрес узла диагностики";
                         TreeNode node1 = new TreeNode() { Text = "не определяется IP-адрес узла диагностики", ImageIndex = 2, SelectedImageIndex = 2 };
                         tv.Nodes[1].Nodes.Add(node1);
                         tv.Nodes[1].Expand();
@@ -1221,8 +1216,7 @@ namespace SELLALIN
                     } while (worker.IsBusy);
                     log("setup - worker available for " + setupInfo.DisplayName);
                     worker.RunWorkerAsync();
-                    var proc = new Process();
-                    proc = Process.Start(info);
+                    var proc = Process.Start(info);
                     log("install " + setupInfo.DisplayName + " wait");
                     while (!proc.HasExited)
                     {
@@ -1268,7 +1262,7 @@ namespace SELLALIN
                                 log($"setup done with invoke - {setupInfo.DisplayName} required to install {requiredToInstall.Count().ToString()}, installed {countInstalledSucc.ToString()}");
                                 lock (preparedToInstall) preparedToInstall.Clear();
                                 int total = requiredToInstall.Count();
-                                double progress = total == 0 ? 100 : (double)(100 * countInstalledSucc / total);
+                                double progress = total == 0 ? 100 : 100 * countInstalledSucc / total;
                                 progressBar2.Value = (int)progress;
                                 label3.Text = "Установка " + setupInfo.DisplayName + " ... " + Math.Truncate(progress).ToString() + "%";
                                 SoftwareInfo info = searchSoftware(setupInfo);

@@ -15,7 +15,7 @@ namespace SELLALIN
 
         public static string Encrypt(string clearText)
         {
-            string EncryptionKey = SessionToken(); ;
+            string EncryptionKey = SessionToken();
             byte[] clearBytes = Encoding.Unicode.GetBytes(clearText);
             using (Aes encryptor = Aes.Create())
             {
